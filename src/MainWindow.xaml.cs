@@ -41,6 +41,11 @@ namespace Tekken7TextureEditor
             EPixelFormat.PF_BC5
         };
 
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
         private void Initialize()
         {
             TKContext.APPLICATION_AUTHOR = "Alex Example";
