@@ -156,6 +156,9 @@ namespace Tekken7TextureEditor
         }
         private void ImportTexture(string imagePath)
         {
+            if (!WorkspaceLoaded)
+                return;
+
             DirectXImage image;
 
             try
@@ -338,6 +341,7 @@ namespace Tekken7TextureEditor
             if (LoadedUassetTexture is null)
             {
                 System.Windows.MessageBox.Show("No texture was found.");
+                CloseWorkspace();
                 return;
             }
 
@@ -762,7 +766,7 @@ namespace Tekken7TextureEditor
         /// </summary>
         private void TextureZoomSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (LoadedUassetTexture is null)
+            if (LoadedImage is null)
                 return;
 
             var cd = CalculateZoom(LoadedUassetTexture);
@@ -879,7 +883,7 @@ namespace Tekken7TextureEditor
         private void Window_Drop(object sender, DragEventArgs e)
         {
             var fileNames = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (fileNames.Length < 1)
+            if (fileNames == null || fileNames.Length < 1)
                 return;
 
             var firstFile = fileNames[0];
