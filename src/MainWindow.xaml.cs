@@ -189,7 +189,7 @@ namespace Tekken7TextureEditor
 
             // Asked only once per opened asset. After the user accepts, TextureResized suppresses
             // the prompt for later imports until CloseWorkspace or a new open resets it.
-            if (image.Width != LoadedUassetTexture.Width && image.Height != LoadedUassetTexture.Height && !TextureResized)
+            if ((image.Width != LoadedUassetTexture.Width || image.Height != LoadedUassetTexture.Height) && !TextureResized)
             {
                 switch (LoadedUassetTexture.PixelFormat)
                 {
