@@ -273,12 +273,13 @@ namespace Tekken7TextureEditor
         {
             LoadedImage = image;
             var bitmap = LoadedImage.GetBitmap(WICCodecs.BMP);
+            var hBitmap = IntPtr.Zero;
             try
             {
                 // Converts a GDI bitmap to a WPF source. The canvas size is taken from the decoded
                 // pixels, which makes this 100% zoom.
                 var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
+                    hBitmap = bitmap.GetHbitmap(),
                     IntPtr.Zero,
                     System.Windows.Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions()
@@ -301,7 +302,15 @@ namespace Tekken7TextureEditor
                 CloseWorkspace();
                 System.Windows.MessageBox.Show("The texture editor couldn't display the texture because the pixel format is not supported.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            finally
+            {
+                DeleteObject(hBitmap);
+                bitmap.Dispose();
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private void InitializeWorkspace(string uassetFileName)
         {
