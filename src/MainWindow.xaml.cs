@@ -435,7 +435,7 @@ namespace Tekken7TextureEditor
                 // Everything before it (minus the 4-byte count slot) is copied unchanged, and the
                 // mip block is rebuilt from there. If the marker is absent, indexing [0] throws
                 // and the general catch reports a save error.
-                int[] mipmapLocate = LoadedUassetTexture.UassetFile.FileData.Locate(BitConverter.GetBytes(309237645313L));
+                int[] mipmapLocate = LoadedUassetTexture.UassetFile.FileData.Locate(BitConverter.GetBytes(UTexture2D.MIPMAP_MARKER));
                 // Starts 4 bytes before the marker, at the mip count slot. For example, with the
                 // marker found at 1000, the running offset starts at 996.
                 mipmapOffset = mipmapLocate[0] - 4;
@@ -471,7 +471,7 @@ namespace Tekken7TextureEditor
                     // Each level is written as the marker, the size twice, the offset, the extra
                     // field, the pixels, then width and height. The byte count of this layout
                     // drives the offset arithmetic above.
-                    newTextureData.AddRange(BitConverter.GetBytes(309237645313L));
+                    newTextureData.AddRange(BitConverter.GetBytes(UTexture2D.MIPMAP_MARKER));
                     newTextureData.AddRange(BitConverter.GetBytes(mipmap.UncompressedSize));
                     newTextureData.AddRange(BitConverter.GetBytes(mipmap.UncompressedSize));
                     newTextureData.AddRange(BitConverter.GetBytes(mipmap.TextureUassetOffset));

@@ -26,7 +26,7 @@ namespace UETK7.UnrealEngine
         public const int UASSET_RELATIVE_PF_HEIGHT = 0xC;
         public const int UASSET_RELATIVE_PF_WIDTH = 0x10;
         /// <summary>Int32 1 and int32 0x48: how every mip starts.</summary>
-        const long MIPMAP_MARKER = 309237645313L;
+        public const long MIPMAP_MARKER = 309237645313L;
 
         public UassetFile UassetFile { get; private set; }
         public int Width { get; private set; }
