@@ -412,7 +412,7 @@ namespace Tekken7TextureEditor
         /// </summary>
         /// <param name="filePath">The path where the file will be saved at.</param>
         /// <param name="image">The DirectXImage.</param>
-        private bool SaveTextureA(string filePath, DirectXImage image)
+        private bool SaveTexture(string filePath, DirectXImage image)
         {
             TKContext.LogInner("INFO", "Starting uasset texture reconstruction...", ConsoleColor.White);
             try
@@ -652,7 +652,7 @@ namespace Tekken7TextureEditor
             }
             else
             {
-                if (SaveTextureA(FilePath, LoadedImage))
+                if (SaveTexture(FilePath, LoadedImage))
                 {
                     System.Windows.MessageBox.Show("File was saved at " + FilePath, "File saved", MessageBoxButton.OK, MessageBoxImage.Information);
                     UnsavedChanges = false;
@@ -688,7 +688,7 @@ namespace Tekken7TextureEditor
                 {
                     System.Windows.MessageBox.Show("You are saving a .uasset file with a different name than the original, keep in mind that you must use uassetrenamer so the game can properly load the file in.", "Important notice", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
-                if (SaveTextureA(sfd.FileName, LoadedImage))
+                if (SaveTexture(sfd.FileName, LoadedImage))
                 {
                     System.Windows.MessageBox.Show("File was saved at " + sfd.FileName, "File saved", MessageBoxButton.OK, MessageBoxImage.Information);
                     UnsavedChanges = false;

@@ -12,7 +12,7 @@ namespace Tekken7TextureEditor.Tests
         {
             var image = DirectXImage.GetDirectXImageFromBitmap(Fixtures.Png(8, 8, 4));
 
-            // SaveTextureA cuts the 128-byte header and stores the rest as the level.
+            // SaveTexture cuts the 128-byte header and stores the rest as the level.
             var dds = image.GetDDS(DXGI_FORMAT.BC1_UNORM, 8, 8);
             Assert.Equal(128 + 32, dds.Length);
             Assert.Equal("DXT1", Encoding.ASCII.GetString(dds, 84, 4));
