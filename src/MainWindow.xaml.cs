@@ -732,12 +732,12 @@ namespace Tekken7TextureEditor
         /// </summary>
         private int[] CalculateZoom(UTexture2D uTexture2D)
         {
-            int[] cd = new int[2];
+            int[] zoomedSize = new int[2];
             float multiplier = (float)TextureZoomSlider.Value / 100f;
 
-            cd[0] = (int)(LoadedImage.Width * multiplier);
-            cd[1] = (int)(LoadedImage.Height * multiplier);
-            return cd;
+            zoomedSize[0] = (int)(LoadedImage.Width * multiplier);
+            zoomedSize[1] = (int)(LoadedImage.Height * multiplier);
+            return zoomedSize;
         }
 
         /// <summary>
@@ -778,12 +778,12 @@ namespace Tekken7TextureEditor
             if (LoadedImage is null)
                 return;
 
-            var cd = CalculateZoom(LoadedUassetTexture);
-            TextureCanvas.Width = cd[0];
-            TextureCanvas.Height = cd[1];
+            var zoomedSize = CalculateZoom(LoadedUassetTexture);
+            TextureCanvas.Width = zoomedSize[0];
+            TextureCanvas.Height = zoomedSize[1];
 
-            TransparentTileCanvas.Width = cd[0];
-            TransparentTileCanvas.Height = cd[1];
+            TransparentTileCanvas.Width = zoomedSize[0];
+            TransparentTileCanvas.Height = zoomedSize[1];
 
             UpdateZoomUI();
         }
