@@ -488,7 +488,7 @@ namespace Tekken7TextureEditor
                 fileData.AddRange(BitConverter.GetBytes(mipmapCount));
 
                 //write the meta data for the mipmaps
-                fileData.AddRange(newTextureData.ToArray());
+                fileData.AddRange(newTextureData);
                 // The original file's last 12 bytes are carried over unchanged after the rebuilt
                 // mip block.
                 fileData.AddRange(LoadedUassetTexture.UassetFile.FileData.GetBytesFromByteArray(LoadedUassetTexture.UassetFile.FileData.Length - 12, 12)); //this should always stay at the end
@@ -522,7 +522,7 @@ namespace Tekken7TextureEditor
                 fileAsArray[pixelFormatPos[1] - UTexture2D.UASSET_RELATIVE_PF_WIDTH + 3] = newTextureWidth[3];
 
                 //write new texture length value to export table(exp_loc - exp_ds)
-                var newuLength = BitConverter.GetBytes((mipmapLocate[0] - LoadedUassetTexture.UassetFile.ExportsTable[0].dataLocation) + newTextureData.Count() + 8);
+                var newuLength = BitConverter.GetBytes((mipmapLocate[0] - LoadedUassetTexture.UassetFile.ExportsTable[0].dataLocation) + newTextureData.Count + 8);
                 // LengthOffset lies in the copied prefix, so it indexes the new array at the same
                 // position as in the original.
                 fileAsArray[LoadedUassetTexture.UassetFile.ExportsTable[0].LengthOffset] = newuLength[0];
@@ -560,7 +560,7 @@ namespace Tekken7TextureEditor
             // Drops the three-character "PF_" prefix, so PF_DXT1 is shown as DXT1.
             PFText.Text = "Pixel Format: " + LoadedUassetTexture.PixelFormat.ToString().Substring(3, LoadedUassetTexture.PixelFormat.ToString().Length - 3);
             ResolutionText.Text = $"Original Resolution: {LoadedUassetTexture.Width}x{LoadedUassetTexture.Height}";
-            FilenameText.Text = (LoadedUassetTexture.UassetFile.Filename) ?? "";
+            FilenameText.Text = LoadedUassetTexture.UassetFile.Filename ?? "";
 
             // Buttons
             OpenFileButton.Visibility = Visibility.Visible;
