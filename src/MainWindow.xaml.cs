@@ -278,8 +278,9 @@ namespace Tekken7TextureEditor
             {
                 // Converts a GDI bitmap to a WPF source. The canvas size is taken from the decoded
                 // pixels, which makes this 100% zoom.
+                hBitmap = bitmap.GetHbitmap();
                 var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap = bitmap.GetHbitmap(),
+                    hBitmap,
                     IntPtr.Zero,
                     System.Windows.Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions()
